@@ -63,7 +63,8 @@ namespace DorreVex
         [Description("Auxiliary On")] AuxOn = 7,
         [Description("Restore Input")] RestoreInput = 8,
         [Description("Alarm Input")] AlarmInput = 9,
-        [Description("Tamper Input")] TamperInput = 10
+        [Description("Tamper Input")] TamperInput = 10,
+        [Description("Auxiliary Pulse")] AuxPulse = 11
 
     }
     /// <summary>

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace DorreVex
 {
     /// <summary>
@@ -11,12 +13,13 @@ namespace DorreVex
 
         public InputDetails() : base() { }
 
+        [JsonConstructor]
         public InputDetails(long id, string name, bool isAlarm, long rowVersion) : base(id, name, rowVersion)
         {
             _isAlarm = isAlarm;
         }
 
-        public bool IsSealed => !Sealed;
+        public bool IsSealed => !IsAlarm;
 
         public bool IsAlarm => _isAlarm;
     }
