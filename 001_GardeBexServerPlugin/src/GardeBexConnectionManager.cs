@@ -27,32 +27,32 @@ namespace GardeBexServerPlugin
             }
             try
             {
-                details.TcpListener.Start();
+                details.Listener.Start();
 
-                details.LocalEndPoint = new IPEndPoint(details.Settings.ServerIp, details.Settings.ServerPort);
+                details.ClientConnection = new TcpClientConnection(details.ServerDetails.SecretKey, details.ServerDetails.Port);
 
                 WaitForConnection(details);
-                while (details.Enabled)
+                while (details.Running)
                 {
                     try
                     {
-                        if (!details.TcpClient.Connected)
+                        if (!details.ClientConnection.IsConnected())
                         {
                             if (details.Connected)
                             {
-                                details.GardeBexPluginHost.ClientDisconnected(details.Id);
+                                details.LoggingOracle.ClientDisconnected(details.DeviceId);
                             }
                             details.Connected = false;
-                            details.SendEvents = false;
+                            details.SendingEvents = false;
                             WaitForConnection(details);
                         }
 
-                        var data = details.TcpClient.ReceiveDeserializedObject<DataContainer>();
+                        var data = details.ClientConnection.ReceiveDeserializedObject<DataContainer>();
                         if (data == null)
                         {
                             continue;
                         }
-                        if (data.Type == DataType.RequestData)
+                        if (data.Type == DataType.Request)
                         {
                             HandleCommand(details, (data as RequestData)); //send this out for processing
                         }
@@ -60,7 +60,7 @@ namespace GardeBexServerPlugin
                     catch (ThreadAbortException)
                     {
                         Thread.ResetAbort();
-                        if (!details.Enabled)
+                        if (!details.Running)
                         {
                             return;
                         }
@@ -70,13 +70,13 @@ namespace GardeBexServerPlugin
                     {
                         if (ex is SocketException socException)
                         {
-                            if (!details.Enabled && socException.ErrorCode == 10004) //WSACancelBlockingCall = 10004 //WaitOne was interupted by cancellation
+                            if (!details.Running && socException.ErrorCode == 10004) //WSACancelBlockingCall = 10004 //WaitOne was interupted by cancellation
                             {
                                 return; //expected while aborting
                             }
                         }
                         //unexpected
-                        OperationLogger.LogLine(details.GardeBexPluginHost, $"There was a receiving the request from {details.Id}", ex);
+                        OperationLogger.LogLine(details.LoggingOracle, $"There was a receiving the request from {details.DeviceId}", ex);
                     }
                 }
             }
@@ -88,24 +88,24 @@ namespace GardeBexServerPlugin
             {
                 if (ex is SocketException socketException)
                 {
-                    if (!details.Enabled && socketException.ErrorCode == 10004) //WSACancelBlockingCall = 10004 //WaitOne was interupted by cancellation
+                    if (!details.Running && socketException.ErrorCode == 10004) //WSACancelBlockingCall = 10004 //WaitOne was interupted by cancellation
                     {
                         return; //expected while aborting
                     }
                 }
                 //unexpected
-                OperationLogger.LogLine(details.GardeBexPluginHost, $"There was an error opening the socket and listening for connections on {details.Id}", ex);
-                details.GardeBexPluginHost.UpdateDeviceState(details.DeviceId, DeviceState.ERROR, ex.Message);
+                OperationLogger.LogLine(details.LoggingOracle, $"There was an error opening the socket and listening for connections on {details.DeviceId}", ex);
+                details.LoggingOracle.UpdateDeviceState(details.DeviceId, DeviceState.ERROR, ex.Message);
             }
         }
 
         private static void WaitForConnection(GardeBexConnectionDetails details)
         {
-            while (!details.TcpClient.Connected)
+            while (!details.ClientConnection.IsConnected())
             {
-                details.TcpClient.TcpClient = details.TcpListener.AcceptTcpClient();
+                details.ClientConnection.SetTcpClient(details.Listener.AcceptTcpClient());
             }
-            details.GardeBexPluginHost.ClientConnected(details.Id, details.TcpClient.TcpClient.Client.RemoteEndPoint.ToString());
+            details.LoggingOracle.ClientConnected(details.DeviceId, details.ClientConnection.Client.Client.RemoteEndPoint.ToString());
             details.Connected = true;
         }
 
@@ -128,7 +128,7 @@ namespace GardeBexServerPlugin
                 case RequestType.Control:
                     responseData = HandleControlCommand(requestData as ControlRequestData, details);
                     break;
-                case RequestType.SendEvents:
+                case RequestType.StartSendEvents:
                     responseData = HandleSendEventsCommand(requestData, details);
                     break;
                 default:
@@ -137,49 +137,49 @@ namespace GardeBexServerPlugin
             }
 
             //write the result back and continue listening
-            OperationLogger.Debug(details.GardeBexPluginHost, $"Request {requestData.RequestType} responded with '{(responseData.ResponseResult == RequestResult.Success ? "Success" : Convert.ToString(responseData.Result))}' with {(responseData.Entities != null ? responseData.Entities.Count() : 0)} entities and MoreEntities = {responseData.MoreEntities}");
-            details.TcpClient.Send(responseData);
+            OperationLogger.Debug(details.LoggingOracle, $"Request {requestData.RequestType} responded with '{(responseData.ResponseResult == RequestResult.Success ? "Success" : Convert.ToString(responseData.Result))}' with {(responseData.Entities != null ? responseData.Entities.Count() : 0)} entities and MoreEntities = {responseData.MoreEntities}");
+            details.ClientConnection.WriteSerializedObject(responseData);
         }
 
         private static ResponseData HandleQueryCommand(QueryRequestData requestData, GardeBexConnectionDetails details)
         {
-            OperationLogger.Debug(details.GardeBexPluginHost, $"Received request type Query '{requestData.QueryType.GetDescription()}' from {requestData.StartIndex}");
+            OperationLogger.Debug(details.LoggingOracle, $"Received request type Query '{requestData.QueryType.GetDescription()}' from {requestData.StartIndex}");
             bool moreEntities;
             switch (requestData.QueryType)
             {
                 case QueryType.Doors:
                     {
-                        if (details.Settings.CanListDoors)
+                        if (details.ServerDetails.SynchroniseDoors)
                             return new ResponseData(details.DatabaseManager.GetDoors(requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Users:
                     {
-                        if (details.Settings.CanListUsers)
-                            return new ResponseData(details.DatabaseManager.GetUsers(details.Settings.AllowUserDetails && requestData.IncludeUserDetails, requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
+                        if (details.ServerDetails.SynchroniseUsers)
+                            return new ResponseData(details.DatabaseManager.GetUsers(details.ServerDetails.SynchroniseUserPhotos && requestData.IncludeUserDetails, requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Controllers:
                     {
-                        if (details.Settings.CanListControllers)
+                        if (details.ServerDetails.SynchroniseControllers)
                             return new ResponseData(details.DatabaseManager.GetControllers(requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Areas:
                     {
-                        if (details.Settings.CanListAreas)
+                        if (details.ServerDetails.SynchroniseAreas)
                             return new ResponseData(details.DatabaseManager.GetAreas(requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
                     }
                     break;
-                case QueryType.AuxOutputs:
+                case QueryType.Auxes:
                     {
-                        if (details.Settings.CanListAuxOutputs)
+                        if (details.ServerDetails.SynchroniseAuxes)
                             return new ResponseData(details.DatabaseManager.GetControllerAuxOutputs(requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Inputs:
                     {
-                        if (details.Settings.CanListInputs)
+                        if (details.ServerDetails.SynchroniseInputs)
                             return new ResponseData(details.DatabaseManager.GetControllerInputs(requestData.StartIndex, out moreEntities), moreEntities, requestData.CorrelationId);
                     }
                     break;
@@ -187,47 +187,47 @@ namespace GardeBexServerPlugin
                     return new ResponseData($"Unknown request '{requestData.QueryType}'", RequestResult.Error, requestData.CorrelationId);
             }
 
-            return new ResponseData($"Request '{requestData.QueryType}' was not authorised", RequestResult.NotAuthorized, requestData.CorrelationId);
+            return new ResponseData($"Request '{requestData.QueryType}' was not authorised", RequestResult.DisabledInSettings, requestData.CorrelationId);
         }
 
         private static ResponseData HandleSingleEntityQueryCommand(SingleEntityQueryRequestData requestData, GardeBexConnectionDetails details)
         {
-            OperationLogger.Debug(details.GardeBexPluginHost, $"Received request type SingleEntityQuery '{requestData.QueryType.GetDescription()}' for {requestData.EntityId}");
+            OperationLogger.Debug(details.LoggingOracle, $"Received request type SingleEntityQuery '{requestData.QueryType.GetDescription()}' for {requestData.EntityId}");
             switch (requestData.QueryType)
             {
                 case QueryType.Doors:
                     {
-                        if (details.Settings.CanListDoors)
+                        if (details.ServerDetails.SynchroniseDoors)
                             return new ResponseData(new List<DoorDetails>() { details.DatabaseManager.GetDoor(requestData.EntityId) }, false, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Users:
                     {
-                        if (details.Settings.CanListUsers)
-                            return new ResponseData(new List<UserDetails>() { details.DatabaseManager.GetUser(requestData.EntityId, details.Settings.AllowUserDetails && requestData.IncludeUserDetails) }, false, requestData.CorrelationId);
+                        if (details.ServerDetails.SynchroniseUsers)
+                            return new ResponseData(new List<UserDetails>() { details.DatabaseManager.GetUser(requestData.EntityId, details.ServerDetails.SynchroniseUserPhotos && requestData.IncludeUserDetails) }, false, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Controllers:
                     {
-                        if (details.Settings.CanListControllers)
+                        if (details.ServerDetails.SynchroniseControllers)
                             return new ResponseData(new List<ControllerDetails>() { details.DatabaseManager.GetController(requestData.EntityId) }, false, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Areas:
                     {
-                        if (details.Settings.CanListAreas)
+                        if (details.ServerDetails.SynchroniseAreas)
                             return new ResponseData(new List<AreaDetails>() { details.DatabaseManager.GetArea(requestData.EntityId) }, false, requestData.CorrelationId);
                     }
                     break;
-                case QueryType.AuxOutputs:
+                case QueryType.Auxes:
                     {
-                        if (details.Settings.CanListAuxOutputs)
+                        if (details.ServerDetails.SynchroniseAuxes)
                             return new ResponseData(new List<AuxDetails>() { details.DatabaseManager.GetControllerAux(requestData.EntityId) }, false, requestData.CorrelationId);
                     }
                     break;
                 case QueryType.Inputs:
                     {
-                        if (details.Settings.CanListInputs)
+                        if (details.ServerDetails.SynchroniseInputs)
                             return new ResponseData(new List<InputDetails>() { details.DatabaseManager.GetControllerInput(requestData.EntityId) }, false, requestData.CorrelationId);
                     }
                     break;
@@ -235,48 +235,48 @@ namespace GardeBexServerPlugin
                     return new ResponseData($"Unknown request '{requestData.QueryType}'", RequestResult.Error, requestData.CorrelationId);
             }
 
-            return new ResponseData($"Request '{requestData.QueryType}' was not authorised", RequestResult.NotAuthorized, requestData.CorrelationId);
+            return new ResponseData($"Request '{requestData.QueryType}' was not authorised", RequestResult.DisabledInSettings, requestData.CorrelationId);
         }
 
         private static ResponseData HandleControlCommand(ControlRequestData requestData, GardeBexConnectionDetails details)
         {
-            OperationLogger.Debug(details.GardeBexPluginHost, $"Received request type Control '{requestData.ControlType.GetDescription()}' for {requestData.EntityId}");
-            if (!details.Settings.CanControl)
+            OperationLogger.Debug(details.LoggingOracle, $"Received request type Control '{requestData.ControlType.GetDescription()}' for {requestData.EntityId}");
+            if (!details.ServerDetails.AllowCommands)
             {
-                return new ResponseData("Request was not authorised", RequestResult.NotAuthorized, requestData.CorrelationId);
+                return new ResponseData("Request was not authorised", RequestResult.DisabledInSettings, requestData.CorrelationId);
             }
 
             var result = false;
             switch (requestData.ControlType)
             {
-                case ControlType.Pulse:
+                case ControlType.AuxPulse:
                     result = details.DatabaseManager.AuxPulse(requestData.EntityId);
                     break;
-                case ControlType.On:
+                case ControlType.AuxOn:
                     result = details.DatabaseManager.AuxActive(requestData.EntityId);
                     break;
-                case ControlType.Off:
+                case ControlType.AuxOff:
                     result = details.DatabaseManager.AuxInactive(requestData.EntityId);
                     break;
-                case ControlType.Lock:
+                case ControlType.LockDoor:
                     result = details.DatabaseManager.DoorLock(requestData.EntityId);
                     break;
-                case ControlType.Unlock:
+                case ControlType.TimedUnlockDoor:
                     result = details.DatabaseManager.DoorUnlock(requestData.EntityId);
                     break;
-                case ControlType.UnlockLatched:
+                case ControlType.UnlockDoor:
                     result = details.DatabaseManager.DoorUnlockLatched(requestData.EntityId);
                     break;
-                case ControlType.Arm:
+                case ControlType.ArmArea:
                     result = details.DatabaseManager.AreaArm(requestData.EntityId);
                     break;
-                case ControlType.Disarm:
+                case ControlType.DisarmArea:
                     result = details.DatabaseManager.AreaDisarm(requestData.EntityId);
                     break;
-                case ControlType.GlobalState1:
+                case ControlType.RestoreInput:
                     result = details.DatabaseManager.AuxSetGlobalState(requestData.EntityId, GlobalState.Off);
                     break;
-                case ControlType.GlobalState8:
+                case ControlType.AlarmInput:
                     result = details.DatabaseManager.AuxSetGlobalState(requestData.EntityId, GlobalState.On);
                     break;
                 default:
@@ -285,7 +285,7 @@ namespace GardeBexServerPlugin
 
             if (!result)
             {
-                return new ResponseData($"Request '{requestData.ControlType}' failed", RequestResult.ServerError, requestData.CorrelationId);
+                return new ResponseData($"Request '{requestData.ControlType}' failed", RequestResult.Error, requestData.CorrelationId);
             }
 
             return ResponseData.Success(requestData.CorrelationId);
@@ -293,27 +293,27 @@ namespace GardeBexServerPlugin
 
         private static ResponseData HandleSendEventsCommand(RequestData requestData, GardeBexConnectionDetails details)
         {
-            if (details.SendEvents || !details.Settings.CanSendEvents)
+            if (details.SendingEvents || !details.ServerDetails.SendReviewMessages)
             {
-                return new ResponseData("No linked Milestone client", RequestResult.NotAuthorized, requestData.CorrelationId);
+                return new ResponseData("No linked Milestone client", RequestResult.DisabledInSettings, requestData.CorrelationId);
             }
 
             details.DatabaseManager.ResetReview();
             details.DatabaseManager.StartReview();
-            details.SendEvents = true;
-            OperationLogger.LogLine(details.GardeBexPluginHost, $"Connection #{details.Id} sending events.");
+            details.SendingEvents = true;
+            OperationLogger.LogLine(details.LoggingOracle, $"Connection #{details.DeviceId} sending events.");
 
             return ResponseData.Success(requestData.CorrelationId);
         }
 
         public static void StopSendingEvents(GardeBexConnectionDetails details)
         {
-            details.SendEvents = false;
+            details.SendingEvents = false;
         }
 
         public static void DatabaseManager_ReviewReceived(GardeBexConnectionDetails details, IEnumerable<ReviewDetails> review)
         {
-            if (!details.SendEvents)
+            if (!details.SendingEvents)
             {
                 return;
             }
@@ -323,20 +323,20 @@ namespace GardeBexServerPlugin
                 if (review.Any())
                 {
                     //if we have a channel open
-                    if (details.TcpClient != null)
+                    if (details.ClientConnection != null)
                     {
-                        if (details.TcpClient.Connected)
+                        if (details.ClientConnection.IsConnected())
                         {
                             //write the review out on the channel
-                            details.TcpClient.Send(review.ToDataContainer());
-                            OperationLogger.Debug(details.GardeBexPluginHost, $"DatabaseManager_ReviewReceived({review.Count()}) -> connId #{details.Id}");
+                            details.ClientConnection.WriteSerializedObject(review.ToDataContainer());
+                            OperationLogger.Debug(details.LoggingOracle, $"DatabaseManager_ReviewReceived({review.Count()}) -> connId #{details.DeviceId}");
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                OperationLogger.LogLine(details.GardeBexPluginHost, $"An error occured sending data from the server {details.Id}", ex);
+                OperationLogger.LogLine(details.LoggingOracle, $"An error occured sending data from the server {details.DeviceId}", ex);
             }
         }
 

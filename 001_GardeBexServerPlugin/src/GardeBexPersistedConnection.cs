@@ -121,10 +121,10 @@ namespace GardeBexServerPlugin
       connectionDetail.ServerDetails = IntegrationSerializeHelper.DeserializeItem<ServerConnectionDetails>(deviceInfo.Attributes);
       connectionDetail.DeviceId = deviceInfo.DeviceId;
       connectionDetail.DeviceInfo = deviceInfo;
-      // ServerDetails must deserialize to a non-null object here, because its EventFilter and
-      // LoggingTransitions are read straight away.
-      connectionDetail.DatabaseManager = new DatabaseManager(GardeBexServerPluginDescription.IntegrationName, Host, connectionDetail.ServerDetails.EventFilter);
-      List<IR.Integriti.DbObjects.ReviewBase.Transitions> transitionList = Misc.ConvertCommaSeparatedStringToEnumList<IR.Integriti.DbObjects.ReviewBase.Transitions>(connectionDetail.ServerDetails.LoggingTransitions);
+      // ServerDetails must deserialize to a non-null object here, because its
+      // ReviewTransitionsToMonitor is read straight away.
+      connectionDetail.DatabaseManager = new DatabaseManager(GardeBexServerPluginDescription.IntegrationName, Host, connectionDetail.ServerDetails.ReviewTransitionsToMonitor, connectionDetail);
+      List<IR.Integriti.DbObjects.ReviewBase.Transitions> transitionList = Misc.ConvertCommaSeparatedStringToEnumList<IR.Integriti.DbObjects.ReviewBase.Transitions>(connectionDetail.ServerDetails.ReviewTransitionsToMonitor);
       connectionDetail.LoggingOracle = new LoggingOracle(connectionDetail, transitionList);
 
       s_activePersistedConnections[deviceInfo.DeviceId] = connectionDetail;

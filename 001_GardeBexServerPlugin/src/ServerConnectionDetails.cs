@@ -11,13 +11,12 @@ namespace GardeBexServerPlugin
 
     // INTEGRITI
 
-    using IXLAVO.Integriti.DbObjects;
-    using IXLAVO.Integriti.Integration.Interface;
-    using IXLAVO.Integration.Util;
+    using IR.Integriti.DbObjects;
+    using IR.Integriti.Integration.Interface;
+    using IR.Integration.Util;
 
     // LOCAL
 
-    using EmbeddedAssemblies;
     using DorreVex;
 
     #endregion
