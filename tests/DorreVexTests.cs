@@ -2,7 +2,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using DorreVex;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests
@@ -37,6 +40,18 @@ namespace Tests
             var input = Assert.IsType<InputDetails>(entities[1]);
             Assert.True(input.IsAlarm);
             Assert.False(input.IsSealed);
+
+            byte[] packet = Convert.FromBase64String(EncDecHelpers.Encrypt(JsonConvert.SerializeObject(request, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects }), key));
+            var stream = client.Client.GetStream();
+            stream.Write(BitConverter.GetBytes(packet.Length), 0, 1);
+            var splitReceive = Task.Run(() => server.ReceiveDeserializedObject<DataContainer>());
+            Thread.Sleep(200);
+            stream.Write(BitConverter.GetBytes(packet.Length), 1, 3);
+            stream.Write(packet, 0, packet.Length);
+            Assert.Equal(request.CorrelationId, Assert.IsType<QueryRequestData>(splitReceive.Result).CorrelationId);
+
+            client.WriteSerializedObject(new Version(1, 2, 3, 4));
+            Assert.Throws<JsonSerializationException>(() => server.ReceiveDeserializedObject<object>());
 
             client.Secret = Guid.NewGuid();
             client.WriteSerializedObject(request);

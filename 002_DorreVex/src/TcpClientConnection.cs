@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System;
 using System.Net.Sockets;
 
@@ -25,7 +26,7 @@ namespace DorreVex
         {
             _connectionPort = connectionPort;
             Secret = secret;
-            _jsonSerializerSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects };
+            _jsonSerializerSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects, SerializationBinder = new MessageTypesBinder() };
         }
 
         public static int WaitTimeMS => 30000;
@@ -141,9 +142,15 @@ namespace DorreVex
 
                 // Read the data length from the stream
                 byte[] lengthOfData = new byte[4];
-                if (Client.GetStream().Read(lengthOfData, 0, 4) <= 0)
+                int lengthBytesRead = 0;
+                while (lengthBytesRead < 4)
                 {
-                    return null;
+                    int bytesRead = Client.GetStream().Read(lengthOfData, lengthBytesRead, 4 - lengthBytesRead);
+                    if (bytesRead <= 0)
+                    {
+                        return null;
+                    }
+                    lengthBytesRead += bytesRead;
                 }
                 int dataLength = BitConverter.ToInt32(lengthOfData, 0);
                 byte[] receivedPacket = new byte[dataLength];
@@ -174,6 +181,20 @@ namespace DorreVex
 
         #endregion
 
-
+        /// <summary>
+        /// Lets the type names in a message name only DorreVex's own message and entity types.
+        /// </summary>
+        private class MessageTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var messageAssembly = typeof(DataContainer).Assembly;
+                if (assemblyName != messageAssembly.GetName().Name)
+                {
+                    throw new JsonSerializationException($"Type '{typeName}, {assemblyName}' is not a message type");
+                }
+                return messageAssembly.GetType(typeName, true);
+            }
+        }
     }
 }
