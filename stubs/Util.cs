@@ -75,24 +75,6 @@ namespace IR.Integration.Util
 
     // The host's property editor reads these attributes; nothing in this stand-in does.
     [AttributeUsage(AttributeTargets.Property)]
-    public class CategoryNameAttribute : Attribute
-    {
-        public CategoryNameAttribute(string category) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Property)]
-    public class DescriptionTextAttribute : Attribute
-    {
-        public DescriptionTextAttribute(string description) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Property)]
-    public class DisplayNameValueAttribute : Attribute
-    {
-        public DisplayNameValueAttribute(string displayName) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Property)]
     public class EnumListAttribute : Attribute
     {
         public EnumListAttribute(Type enumType) { }

@@ -43,94 +43,94 @@ namespace GardeBexServerPlugin
             SecretKey = Guid.NewGuid();
         }
 
-        [CategoryName("Connection")]
+        [Category("Connection")]
         [Display(GroupName = "Connection/")]
-        [DescriptionText("The port to receive requests from the Milestone server on")]
-        [DisplayNameValue("Port")]
+        [Description("The port to receive requests from the Milestone server on")]
+        [DisplayName("Port")]
         public int Port { get; set; } = 85;
 
         /// <summary>
         /// ReadOnly only stops editing in the property grid; the setter stays public so the
         /// serialiser can restore the saved key.
         /// </summary>
-        [CategoryName("Connection")]
-        [DisplayNameValue("Secret Key")]
+        [Category("Connection")]
+        [DisplayName("Secret Key")]
         [Display(GroupName = "Connection/")]
-        [DescriptionText("Enter this key into the settings in the Milestone plugin")]
+        [Description("Enter this key into the settings in the Milestone plugin")]
         [ReadOnly(true)]
         public Guid SecretKey { get; set; } = Guid.NewGuid();
 
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Areas with the selected GardeBex Server")]
-        [DisplayNameValue("Synchronise Areas")]
+        [Description("Select to synchronise Integriti Areas with the selected GardeBex Server")]
+        [DisplayName("Synchronise Areas")]
         public bool SynchroniseAreas { get; set; } = true;
 
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Controllers with the selected GardeBex Server")]
-        [DisplayNameValue("Synchronise Controllers")]
+        [Description("Select to synchronise Integriti Controllers with the selected GardeBex Server")]
+        [DisplayName("Synchronise Controllers")]
         public bool SynchroniseControllers { get; set; } = true;
 
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Doors with the selected GardeBex Server")]
-        [DisplayNameValue("Synchronise Doors")]
+        [Description("Select to synchronise Integriti Doors with the selected GardeBex Server")]
+        [DisplayName("Synchronise Doors")]
         public bool SynchroniseDoors { get; set; } = true;
 
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Users with the selected GardeBex Server")]
-        [DisplayNameValue("Synchronise Users")]
+        [Description("Select to synchronise Integriti Users with the selected GardeBex Server")]
+        [DisplayName("Synchronise Users")]
         public bool SynchroniseUsers { get; set; } = true;
 
         /// <summary>
         /// Has effect alongside SynchroniseUsers; turning it off shortens GardeBex start-up.
         /// </summary>
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Users' Photos with the selected GardeBex Server. De-selecting this can help speed up the start-up time of the GardeBex system.")]
-        [DisplayNameValue("Synchronise User Photos")]
+        [Description("Select to synchronise Integriti Users' Photos with the selected GardeBex Server. De-selecting this can help speed up the start-up time of the GardeBex system.")]
+        [DisplayName("Synchronise User Photos")]
         public bool SynchroniseUserPhotos { get; set; } = true;
 
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Inputs with the selected GardeBex Server")]
-        [DisplayNameValue("Synchronise Inputs")]
+        [Description("Select to synchronise Integriti Inputs with the selected GardeBex Server")]
+        [DisplayName("Synchronise Inputs")]
         public bool SynchroniseInputs { get; set; } = true;
 
-        [CategoryName("Synchronisation")]
+        [Category("Synchronisation")]
         [Display(GroupName = "Synchronisation/")]
-        [DescriptionText("Select to synchronise Integriti Auxiliaries with the selected GardeBex Server")]
-        [DisplayNameValue("Synchronise Auxiliaries")]
+        [Description("Select to synchronise Integriti Auxiliaries with the selected GardeBex Server")]
+        [DisplayName("Synchronise Auxiliaries")]
         public bool SynchroniseAuxes { get; set; } = true;
 
         /// <summary>
         /// When false, the Milestone server cannot send commands to the Integriti system, including
         /// Timed Unlock Door.
         /// </summary>
-        [CategoryName("Commands")]
+        [Category("Commands")]
         [Display(GroupName = "Commands/")]
-        [DescriptionText("Select to allow the selected GardeBex Server to perform commands on the Integriti System")]
-        [DisplayNameValue("Allow Commands")]
+        [Description("Select to allow the selected GardeBex Server to perform commands on the Integriti System")]
+        [DisplayName("Allow Commands")]
         public bool AllowCommands { get; set; } = true;
 
         /// <summary>
         /// Seconds. The Integriti door unlock time overrides this whenever it differs from the
         /// Integriti default of 5 seconds.
         /// </summary>
-        [CategoryName("Commands")]
+        [Category("Commands")]
         [Display(GroupName = "Commands/")]
-        [DescriptionText("When using the “Timed Unlock Door” command from Milestone, the door will unlock based on the default number of seconds specified.  \n" +
+        [Description("When using the “Timed Unlock Door” command from Milestone, the door will unlock based on the default number of seconds specified.  \n" +
             "This is only valid where the door unlock time in Integriti has not been changed and remains at the default, i.e. if the door unlock time has been set to “7 seconds” in Integriti (instead of the default of 5 seconds), the door unlock time in Integriti will override this setting and the “Timed Unlock Door” command from Milestone will unlock the door for 7 seconds to follow the settings in Integriti.")]
-        [DisplayNameValue("Default Door Unlock Time (Seconds)")]
+        [DisplayName("Default Door Unlock Time (Seconds)")]
         public int DefaultDoorUnlockTime { get; set; } = 5;
 
-        [CategoryName("Events")]
+        [Category("Events")]
         [EnumList(typeof(ReviewType))]
-        [DisplayNameValue("Review Transitions To Monitor")]
+        [DisplayName("Review Transitions To Monitor")]
         [Display(GroupName = "Events/")]
-        [DescriptionText(
+        [Description(
             "Select the types of Review Transitions to send to Milestone.  By default, all Review Transitions are selected.  A corresponding Alarm Definition will need to be created in Milestone for the event to appear in Milestone’s Alarm Manager.")]
         public string ReviewTransitionsToMonitor { get; set; } = string.Join(",", Enum.GetNames(typeof(ReviewType)));
 
@@ -138,10 +138,10 @@ namespace GardeBexServerPlugin
         /// Review messages carry the events and state changes the GardeBex relies on, so
         /// turning this off stops those updates.
         /// </summary>
-        [CategoryName("Events")]
-        [DescriptionText("Select to send details of new Review Messages to the selected Milestone Event Server.\n" +
+        [Category("Events")]
+        [Description("Select to send details of new Review Messages to the selected Milestone Event Server.\n" +
                                     "This is necessary to receive events and state changes in the GardeBex")]
-        [DisplayNameValue("Send Review Messages")]
+        [DisplayName("Send Review Messages")]
         [Display(GroupName = "Events/")]
         public bool SendReviewMessages { get; set; } = true;
 
@@ -161,11 +161,11 @@ namespace GardeBexServerPlugin
         [Display(GroupName = "Events/")]
         [XmlIgnore]
         [TimeEditor(MinimumValueMS = 0, MaximumValueMS = 429496729500L, EditMask = @"hh 'hours' mm 'mins'")]
-        [DescriptionText("Select the maximum number of hours to look back through Review when the server is offline.\r\n" +
+        [Description("Select the maximum number of hours to look back through Review when the server is offline.\r\n" +
                              "e.g. If set to 24 hours, and the connection to GardeBex is offline for 30 hours, the earliest 6 hours of Review won't be sent to GardeBex. " +
                              "However, if the connection is only offline for 12 hours, all missed Review records will be synchronised.")]
-        [DisplayNameValue("Event Look-back (Hours)")]
-        [CategoryName("Events")]
+        [DisplayName("Event Look-back (Hours)")]
+        [Category("Events")]
         public TimeSpan EventLookback
         {
             // A value of 0 gives a zero look-back, so Review missed while offline is not sent at
@@ -177,10 +177,10 @@ namespace GardeBexServerPlugin
         /// <summary>
         /// Acts as a minimum level: Warning keeps Warning, Error and Fatal.
         /// </summary>
-        [CategoryName("Logging")]
-        [DisplayNameValue("Log Verbosity")]
+        [Category("Logging")]
+        [DisplayName("Log Verbosity")]
         [Display(GroupName = "Logging/")]
-        [DescriptionText("Only logs of the specified level or higher will be logged.\r\n" +
+        [Description("Only logs of the specified level or higher will be logged.\r\n" +
                              "If Warning is selected, only Warning, Error and Fatal logs will be written to the log.")]
         public LogVerbosity LogVerbosity { get; set; } = LogVerbosity.Warning;
 
