@@ -124,7 +124,7 @@ namespace GardeBexServerPlugin
       // ServerDetails must deserialize to a non-null object here, because its
       // ReviewTransitionsToMonitor is read straight away.
       connectionDetail.DatabaseManager = new DatabaseManager(GardeBexServerPluginDescription.IntegrationName, Host, connectionDetail.ServerDetails.ReviewTransitionsToMonitor, connectionDetail);
-      List<IR.Integriti.DbObjects.ReviewBase.Transitions> transitionList = Misc.ConvertCommaSeparatedStringToEnumList<IR.Integriti.DbObjects.ReviewBase.Transitions>(connectionDetail.ServerDetails.ReviewTransitionsToMonitor);
+      List<ReviewBase.Transitions> transitionList = Misc.ConvertCommaSeparatedStringToEnumList<ReviewBase.Transitions>(connectionDetail.ServerDetails.ReviewTransitionsToMonitor);
       connectionDetail.LoggingOracle = new LoggingOracle(connectionDetail, transitionList);
 
       s_activePersistedConnections[deviceInfo.DeviceId] = connectionDetail;
@@ -184,7 +184,7 @@ namespace GardeBexServerPlugin
       }
       (connectionDetails?.IntegritiApi as IDisposable)?.Dispose();
       LoggingOracle loggingOracle = connectionDetails?.LoggingOracle;
-      DeviceInfo deviceInfo = connectionDetails != null ? connectionDetails.DeviceInfo : null;
+      DeviceInfo deviceInfo = connectionDetails?.DeviceInfo;
       if (deviceInfo == null)
       {
         deviceInfo = new DeviceInfo();

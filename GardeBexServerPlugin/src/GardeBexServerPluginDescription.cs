@@ -56,16 +56,16 @@ namespace GardeBexServerPlugin
 
     public DeviceType RetrieveNewDeviceType() => DeviceType.SoftwareRecord;
 
-    public Type RetrieveEditorType(DeviceInfo context) => (Type) null;
+    public Type RetrieveEditorType(DeviceInfo context) => null;
 
     public string SerializePluginObject(object data) =>
       data is ServerConnectionDetails
         ? IntegrationSerializeHelper.SerializeItem<ServerConnectionDetails>(data as ServerConnectionDetails)
-        : (string) null;
+        : null;
 
-    public IDeviceConnection CreateDeviceConnection(DeviceInfo deviceInfo) => (IDeviceConnection) null;
+    public IDeviceConnection CreateDeviceConnection(DeviceInfo deviceInfo) => null;
 
-    public Type RetrieveDeviceConnectionType(DeviceInfo deviceInfo) => (Type) null;
+    public Type RetrieveDeviceConnectionType(DeviceInfo deviceInfo) => null;
 
     public ProcessorType GetTargetProcessorType() => ProcessorType.MercuryIP;
 
@@ -76,12 +76,12 @@ namespace GardeBexServerPlugin
       // Missing or unreadable attributes give the editor a default instance instead of null.
       if (serverConnectionDetails == null)
         serverConnectionDetails = new ServerConnectionDetails();
-      return (object) serverConnectionDetails;
+      return serverConnectionDetails;
     }
 
-    public string SerializeDeviceAttributes(DeviceInfo context, object attributes) => !(attributes is ServerConnectionDetails) ? (string) null : IntegrationSerializeHelper.SerializeItem<ServerConnectionDetails>(attributes as ServerConnectionDetails);
+    public string SerializeDeviceAttributes(DeviceInfo context, object attributes) => !(attributes is ServerConnectionDetails) ? null : IntegrationSerializeHelper.SerializeItem<ServerConnectionDetails>(attributes as ServerConnectionDetails);
 
-    public object RetrieveCustomRepositoryEditorForField(DeviceInfo context, string fieldName) => (object) null;
+    public object RetrieveCustomRepositoryEditorForField(DeviceInfo context, string fieldName) => null;
 
     public string RetrieveIntegrationKey() => "XProtectACM";
 
@@ -89,7 +89,7 @@ namespace GardeBexServerPlugin
     /// Connection details are registered here. BeginPersistedConnection throws for any device that
     /// has not gone through this first.
     /// </summary>
-    public void AssignDeviceIntegritiAPI(DeviceInfo device, IApi integritiAPI) => GardeBexServerPlugin.GardeBexPersistedConnection.CreateConnectionDetails(device, integritiAPI);
+    public void AssignDeviceIntegritiAPI(DeviceInfo device, IApi integritiAPI) => GardeBexPersistedConnection.CreateConnectionDetails(device, integritiAPI);
 
     public void BeginPersistedConnection(DeviceInfo device)
     {
@@ -97,9 +97,9 @@ namespace GardeBexServerPlugin
       // check stops the start.
       IntegritiLicense.ValidateLicense(HostInterface, REQUIRED_VERSION_NUMBER, false);
       IntegritiLicense.ValidateLicenseFeature(HostInterface, device, FEATURE_NUMBER, IntegrationName);
-      GardeBexServerPlugin.GardeBexPersistedConnection.BeginPersistedConnection(device);
+      GardeBexPersistedConnection.BeginPersistedConnection(device);
     }
 
-    public void StopPersistedConnection(Guid deviceId) => GardeBexServerPlugin.GardeBexPersistedConnection.StopPersistedConnection(deviceId);
+    public void StopPersistedConnection(Guid deviceId) => GardeBexPersistedConnection.StopPersistedConnection(deviceId);
   }
 }

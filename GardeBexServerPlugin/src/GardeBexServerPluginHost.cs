@@ -11,7 +11,7 @@ namespace GardeBexServerPlugin
     /// </summary>
     public List<IPluginDescription> GetPluginDescriptors() => new List<IPluginDescription>()
     {
-      (IPluginDescription) new GardeBexServerPluginDescription()
+      new GardeBexServerPluginDescription()
     };
   }
 }
